@@ -62,13 +62,10 @@ namespace LORREREN
 
                 _comm.Parameters.AddWithValue("@Cartao", Util.GetDataValue(this.Cartao)).DbType = System.Data.DbType.String;
                 _comm.Parameters.AddWithValue("@CPF", Util.GetDataValue(this.CPF)).DbType = System.Data.DbType.String;
-                // This overload sends the landline and mobile number parts as Decimal, while the
-                // parameterless overload sends them as String. A non-numeric value fails only when
-                // the statement executes.
-                _comm.Parameters.AddWithValue("@ddd_fixo", Util.GetDataValue(this.ddd_fixo)).DbType = System.Data.DbType.Decimal;
-                _comm.Parameters.AddWithValue("@telefone_fixo", Util.GetDataValue(this.telefone_fixo)).DbType = System.Data.DbType.Decimal;
+                _comm.Parameters.AddWithValue("@ddd_fixo", Util.GetDataValue(this.ddd_fixo)).DbType = System.Data.DbType.String;
+                _comm.Parameters.AddWithValue("@telefone_fixo", Util.GetDataValue(this.telefone_fixo)).DbType = System.Data.DbType.String;
                 _comm.Parameters.AddWithValue("@ddd_celular", Util.GetDataValue(this.ddd_celular)).DbType = System.Data.DbType.String;
-                _comm.Parameters.AddWithValue("@telefone_celular", Util.GetDataValue(this.telefone_celular)).DbType = System.Data.DbType.Decimal;
+                _comm.Parameters.AddWithValue("@telefone_celular", Util.GetDataValue(this.telefone_celular)).DbType = System.Data.DbType.String;
                 _comm.Parameters.AddWithValue("@Nome", Util.GetDataValue(this.Nome)).DbType = System.Data.DbType.String;
                 
                 // ExecuteScalar returns the one cast value. Parsing it through ToString throws if

@@ -1,5 +1,5 @@
 using System;
-using JALLENIX.DATAENTITIES.Entidades;
+using KRAFTSALES.DATAENTITIES.Entidades;
 using System.Runtime.Serialization;
 
 namespace LORREREN
