@@ -115,6 +115,26 @@ namespace LORREREN.Tests
         }
 
         [Fact]
+        public void GerarPedidoDesfazTudoQuandoUmaInclusaoFalha()
+        {
+            string key = Key();
+            long clientesAntes = Contar("SELECT COUNT(*) FROM ksClienteFuncional");
+            // Sem a tabela dos itens, a última inclusão falha (ALTER TABLE ... RENAME é SQL do stand-in).
+            Ambiente.Executar("ALTER TABLE ksPedidoItemFuncional RENAME TO ksPedidoItemFuncionalFora");
+            try
+            {
+                RetornoPedido retorno = pedidos.GerarPedido(key, NovoPedido(new ItemPedido { EAN = "1", Quantidade = 1 }));
+                Assert.Equal("ERRO", retorno.Status);
+                Assert.False(string.IsNullOrEmpty(retorno.Message));
+            }
+            finally
+            {
+                Ambiente.Executar("ALTER TABLE ksPedidoItemFuncionalFora RENAME TO ksPedidoItemFuncional");
+            }
+            Assert.Equal(clientesAntes, Contar("SELECT COUNT(*) FROM ksClienteFuncional"));
+        }
+
+        [Fact]
         public void CancelaPedidoCancelaOPedidoGeradoEOPedidoDoParceiro()
         {
             string key = Key();
