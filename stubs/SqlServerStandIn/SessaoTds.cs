@@ -273,10 +273,10 @@ namespace SqlServerStandIn
                 if (declarado.Contains("bigint")) return Tipo.Int8;
                 if (declarado.Contains("int")) return Tipo.Int4;
                 if (declarado.StartsWith("bit")) return Tipo.Bit;
-                if (declarado.Contains("decimal") || declarado.Contains("numeric") || declarado.Contains("money"))
+                if (declarado.Contains("decimal") || declarado.Contains("numeric"))
                 {
                     var m = Regex.Match(declarado, @",\s*(\d+)");
-                    escala = m.Success ? byte.Parse(m.Groups[1].Value) : (byte)(declarado.Contains("money") ? 4 : 0);
+                    escala = m.Success ? byte.Parse(m.Groups[1].Value) : (byte)0;
                     return Tipo.Decimal;
                 }
                 if (declarado.Contains("float") || declarado.Contains("real") || declarado.Contains("double")) return Tipo.Float;
