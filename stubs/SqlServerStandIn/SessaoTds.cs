@@ -19,6 +19,7 @@ namespace SqlServerStandIn
         const int TamanhoPacote = 4096;
         static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
         static readonly DateTime Base1900 = new DateTime(1900, 1, 1);
+        static readonly Dictionary<string, ushort> Comandos = new Dictionary<string, ushort> { { "SELECT", 0xC1 }, { "INSERT", 0xC3 }, { "DELETE", 0xC4 }, { "UPDATE", 0xC5 } };
 
         enum Tipo { Int4, Int8, Bit, Decimal, Float, DataHora, Texto }
 
@@ -234,9 +235,8 @@ namespace SqlServerStandIn
 
         private void EscreverResultado(BinaryWriter w, Resultado resultado, bool rpc)
         {
-            var comandos = new Dictionary<string, ushort> { { "SELECT", 0xC1 }, { "INSERT", 0xC3 }, { "DELETE", 0xC4 }, { "UPDATE", 0xC5 } };
             ushort comando;
-            bool conta = comandos.TryGetValue(resultado.Comando, out comando);
+            bool conta = Comandos.TryGetValue(resultado.Comando, out comando);
             var corpo = new BinaryWriter(new MemoryStream());
             if (resultado.Colunas != null)
             {

@@ -29,6 +29,15 @@ namespace LORREREN.Tests
             };
         }
 
+        /// <summary>Um pedido do parceiro que já gerou o pedido ksPedido de número e situação dados.</summary>
+        private string PedidoComGerado(string key, int pedidoIdGerado, string situacao)
+        {
+            string id = pedidos.GerarPedido(key, NovoPedido(new ItemPedido { EAN = "333", Quantidade = 1 })).CodigoPedido;
+            Ambiente.Executar("INSERT INTO ksPedido (pedidoId, pedidoSituacao) VALUES (@p0, @p1)", pedidoIdGerado, situacao);
+            Ambiente.Executar("UPDATE ksPedidoFuncional SET pedidoIdGerado = @p0 WHERE pedidoId = @p1", pedidoIdGerado, int.Parse(id));
+            return id;
+        }
+
         private static long Contar(string sql, params object[] valores)
         {
             return Convert.ToInt64(Ambiente.Executar(sql, valores));
@@ -138,9 +147,7 @@ namespace LORREREN.Tests
         public void CancelaPedidoCancelaOPedidoGeradoEOPedidoDoParceiro()
         {
             string key = Key();
-            string id = pedidos.GerarPedido(key, NovoPedido(new ItemPedido { EAN = "333", Quantidade = 1 })).CodigoPedido;
-            Ambiente.Executar("INSERT INTO ksPedido (pedidoId, pedidoSituacao) VALUES (@p0, 'PENDENTE')", 9601);
-            Ambiente.Executar("UPDATE ksPedidoFuncional SET pedidoIdGerado = @p0 WHERE pedidoId = @p1", 9601, int.Parse(id));
+            string id = PedidoComGerado(key, 9601, "PENDENTE");
 
             RetornoCancelamento retorno = pedidos.CancelaPedido(key, id, "Desistência");
 
@@ -158,9 +165,7 @@ namespace LORREREN.Tests
         public void CancelaPedidoRecusaFaturadoEDesconhecido()
         {
             string key = Key();
-            string id = pedidos.GerarPedido(key, NovoPedido(new ItemPedido { EAN = "444", Quantidade = 1 })).CodigoPedido;
-            Ambiente.Executar("INSERT INTO ksPedido (pedidoId, pedidoSituacao) VALUES (@p0, 'FATURADO')", 9701);
-            Ambiente.Executar("UPDATE ksPedidoFuncional SET pedidoIdGerado = @p0 WHERE pedidoId = @p1", 9701, int.Parse(id));
+            string id = PedidoComGerado(key, 9701, "FATURADO");
 
             RetornoCancelamento faturado = pedidos.CancelaPedido(key, id, "Tarde demais");
             Assert.Equal("ERRO", faturado.Status);
