@@ -151,16 +151,23 @@ namespace LORREREN
                 PedidoDao pedido = new PedidoDao { pedidoId = idPedido };
 
                 DataTable funcional = pedido.ValidarCancelamentoPedidoFuncional();
-                if (funcional.Rows.Count == 0 || (funcional.Rows[0]["pedidoCancelado"] != DBNull.Value && Convert.ToBoolean(funcional.Rows[0]["pedidoCancelado"])))
+                if (funcional.Rows.Count == 0)
                 {
                     retorno.Status = ERRO;
-                    retorno.Message = funcional.Rows.Count == 0 ? "Pedido não encontrado." : "Pedido já cancelado.";
+                    retorno.Message = "Pedido não encontrado.";
+                    return retorno;
+                }
+                DataRow linha = funcional.Rows[0];
+                if (linha["pedidoCancelado"] != DBNull.Value && Convert.ToBoolean(linha["pedidoCancelado"]))
+                {
+                    retorno.Status = ERRO;
+                    retorno.Message = "Pedido já cancelado.";
                     return retorno;
                 }
 
-                if (funcional.Rows[0]["pedidoIdGerado"] != DBNull.Value && Convert.ToInt32(funcional.Rows[0]["pedidoIdGerado"]) > 0)
+                pedido.pedidoIdGerado = linha["pedidoIdGerado"] == DBNull.Value ? 0 : Convert.ToInt32(linha["pedidoIdGerado"]);
+                if (pedido.pedidoIdGerado > 0)
                 {
-                    pedido.pedidoIdGerado = Convert.ToInt32(funcional.Rows[0]["pedidoIdGerado"]);
                     DataTable gerado = pedido.ValidarCancelamentoPedido();
                     if (gerado.Rows.Count > 0 && string.Equals(gerado.Rows[0]["pedidoSituacao"].ToString(), "FATURADO", StringComparison.OrdinalIgnoreCase))
                     {
