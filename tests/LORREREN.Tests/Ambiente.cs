@@ -25,12 +25,12 @@ namespace LORREREN.Tests
         {
             string pasta = AppDomain.CurrentDomain.BaseDirectory;
             string raiz = pasta;
-            while (!Directory.Exists(Path.Combine(raiz, "001_LORREREN")))
+            while (!Directory.Exists(Path.Combine(raiz, "LORREREN", "sql")))
                 raiz = Path.GetDirectoryName(raiz);
             string banco = Path.Combine(Path.GetTempPath(), "lorreren-" + Guid.NewGuid().ToString("N") + ".db");
             string porta = new SqlConnectionStringBuilder(Conexao).DataSource.Split(',')[1];
             standIn = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" --porta {2} \"{3}\"",
-                Path.Combine(pasta, "SqlServerStandIn.exe"), banco, porta, Path.Combine(raiz, "001_LORREREN", "sql", "schema.sql")))
+                Path.Combine(pasta, "SqlServerStandIn.exe"), banco, porta, Path.Combine(raiz, "LORREREN", "sql", "schema.sql")))
             { UseShellExecute = false });
             for (int tentativa = 0; ; tentativa++)
             {
