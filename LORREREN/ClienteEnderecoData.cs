@@ -65,8 +65,7 @@ namespace LORREREN
                 // parameter names differ from these.
                 _comm.Parameters.Clear();
 
-                // clienteId is boxed to object before being passed to Util.GetDataValue.
-                _comm.Parameters.AddWithValue("@clienteId", Util.GetDataValue((object)this.clienteId)).DbType = System.Data.DbType.Int32;
+                _comm.Parameters.AddWithValue("@clienteId", Util.GetDataValue(this.clienteId)).DbType = System.Data.DbType.Int32;
                 _comm.Parameters.AddWithValue("@Bairro", Util.GetDataValue(this.Bairro)).DbType = System.Data.DbType.String;
                 _comm.Parameters.AddWithValue("@CEP", Util.GetDataValue(this.CEP)).DbType = System.Data.DbType.String;
                 _comm.Parameters.AddWithValue("@Cidade", Util.GetDataValue(this.Cidade)).DbType = System.Data.DbType.String;
@@ -132,7 +131,7 @@ namespace LORREREN
                     };
                     sqlComm.Parameters.Clear();
 
-                    sqlComm.Parameters.AddWithValue("@clienteId", Util.GetDataValue((object)this.clienteId)).DbType = System.Data.DbType.Int32;
+                    sqlComm.Parameters.AddWithValue("@clienteId", Util.GetDataValue(this.clienteId)).DbType = System.Data.DbType.Int32;
                     sqlComm.Parameters.AddWithValue("@Bairro", Util.GetDataValue(this.Bairro)).DbType = System.Data.DbType.String;
                     sqlComm.Parameters.AddWithValue("@CEP", Util.GetDataValue(this.CEP)).DbType = System.Data.DbType.String;
                     sqlComm.Parameters.AddWithValue("@Cidade", Util.GetDataValue(this.Cidade)).DbType = System.Data.DbType.String;
